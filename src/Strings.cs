@@ -8,11 +8,11 @@ namespace Medium
     {
         const string delimiter = "@";
 
-        string path = "\\strings.txt";
+        string path = "strings.txt";
         public Strings()
         {
             string dir = new FileInfo(new Uri(System.Reflection.Assembly.GetEntryAssembly().GetName().CodeBase).AbsolutePath).Directory.FullName.Replace("%20", " ");
-            path = dir + path;
+            path = Path.Combine(dir, path);
             if (!File.Exists(path))
                 File.Create(path).Close();
             var list = File.ReadAllLines(path);

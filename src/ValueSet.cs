@@ -1,0 +1,6 @@
+namespace Medium
+{
+    interface ValueSet
+    {
+    }
+}
