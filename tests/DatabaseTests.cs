@@ -31,13 +31,6 @@ namespace Medium.Tests
             return commands;
         }
 
-        static Database Armed()
-        {
-            var database = new Database();
-            database.Initialize(Plan("SetPosition(GuardSword, Player)"));
-            return database;
-        }
-
         [Fact]
         public void CreateDatabase()
         {
@@ -154,7 +147,8 @@ namespace Medium.Tests
         [Fact]
         public void AttackAndLoot()
         {
-            var database = Armed();
+            var database = new Database();
+            database.Initialize(Plan("SetPosition(GuardSword, Player)"));
             var plan = Plan("attack(Player, Bandit, Market)", "loot(Player, BanditSword, Bandit, Market)");
             var commands = Run(database, "input Attack Bandit", plan);
             Assert.Contains("Attack(Player, Bandit)", commands);
