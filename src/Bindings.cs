@@ -43,7 +43,7 @@ namespace Medium
                         binding = this.First(z => z.name.Equals(Regex.Match(key.ToLower(), @"(?<=input\s)\S+").Value));
 
                     if (binding.value.Contains("*"))
-                        return a => a.StartsWith(binding.value.Replace("*", string.Empty));
+                        return a => a.StartsWith(binding.value.Replace("*", string.Empty).ToLower());
                     else
                         return a => a.Equals(Process(key, binding).ToLower());
                 }
@@ -59,7 +59,7 @@ namespace Medium
         string Process(string key, Binding binding)
         {
             string result = binding.value.ToString();
-            var args = Regex.Match(key, @"(?<=input\s\S+\s)(?<args>\S+(?:\s*))+").Groups["args"];
+            var args = Regex.Match(key, @"(?<=input\s\S+\s)(?:(?<args>\S+)\s*)+").Groups["args"];
             for (int i = 0; i < args.Captures.Count; i++)
                 if (result.Contains("{" + i + "}"))
                     result = result.Replace("{" + i + "}", args.Captures[i].Value);

@@ -394,7 +394,7 @@ namespace Medium
 
             all.Add(
 				new Sequence("input Buy", "item")
-				.If((d, args) => d.lists.Contains("Player", args[3])) // Player has the item
+				.If((d, args) => d.lists.Contains("Player", args[0])) // Player has the item
 				.Add("SetNarration", false, "'You cannot buy this item at this time.'".GetString())
 				.Add("ShowNarration", true)
 			);

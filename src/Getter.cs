@@ -15,7 +15,7 @@ namespace Medium
         internal Getter(input function, List<Argument> args = null)
         {
             this.function = function;
-            this.args = args;
+            this.args = args ?? new List<Argument>();
         }
 
         public List<string> Get(List<string> list, Database database)

@@ -161,7 +161,7 @@ namespace Medium
 
         /// <summary>
         /// Skips tasks that give no commands, null, or an empty first command until one does or the
-        /// end is reached; at the end it resets to zero.
+        /// end is reached; at the end it resets to zero and gives null.
         /// </summary>
         public List<UnityAction> Next()
         {
@@ -171,6 +171,7 @@ namespace Medium
                 if (current >= Count)
                 {
                     current = 0;
+                    activities = null;
                     break;
                 }
                 else

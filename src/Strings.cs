@@ -11,14 +11,14 @@ namespace Medium
         string path = "strings.txt";
         public Strings()
         {
-            string dir = new FileInfo(new Uri(System.Reflection.Assembly.GetEntryAssembly().GetName().CodeBase).AbsolutePath).Directory.FullName.Replace("%20", " ");
+            string dir = new FileInfo(System.Reflection.Assembly.GetEntryAssembly().Location).Directory.FullName;
             path = Path.Combine(dir, path);
             if (!File.Exists(path))
                 File.Create(path).Close();
             var list = File.ReadAllLines(path);
             foreach (var item in list)
             {
-                string[] split = item.Split(new string[] { delimiter }, StringSplitOptions.None);
+                string[] split = item.Split(new string[] { delimiter }, 2, StringSplitOptions.None);
                 // Lines without the delimiter are skipped, and only the first entry of a repeated
                 // key is kept.
                 if (split.Length > 1 && !ContainsKey(split[0]))

@@ -43,11 +43,12 @@ namespace Medium.Tests
         public void TranslateTexts()
         {
             string path = Path.Combine(AppContext.BaseDirectory, "strings.txt");
-            File.WriteAllLines(path, Plan("no delimiter", "'Merchandise'@'Wares'", "'Merchandise'@'Goods'"));
+            File.WriteAllLines(path, Plan("no delimiter", "'Merchandise'@'Wares'", "'Merchandise'@'Goods'", "Inventory@Bag@Home"));
             try
             {
                 var database = new Database();
                 Assert.Contains("ShowList(Merchant, 'Wares')", Run(database, "input Selected ShowMerchandise"));
+                Assert.Contains("ShowList(Player, Bag@Home)", Run(database, "input Key Inventory"));
                 Assert.Contains("Market@Market", File.ReadAllLines(path));
             }
             finally
@@ -160,6 +161,7 @@ namespace Medium.Tests
 
             database = new Database();
             Assert.Equal(Plan("Draw(Guard, GuardSword)"), Run(database, "attack(Player, Guard, Market)"));
+            Assert.Equal(Plan("Draw(Guard, GuardSword)"), Run(database, "input Attack Guard Market", Plan("attack(Player, Guard, Market)")));
             Assert.Contains("SetNarration('You failed!')", Run(database, "attack(Bandit, Player, Crossroads)"));
         }
 
