@@ -4,7 +4,7 @@ using System;
 
 namespace Medium
 {
-    class Getter<input> : IGetter where input : class
+    class Getter<TFunction> : IGetter where TFunction : class
     {
         /// <summary>
         /// Held as dynamic so one field can call either an action or a function with the same
@@ -12,7 +12,7 @@ namespace Medium
         /// </summary>
         dynamic function;
         List<Argument> args;
-        internal Getter(input function, List<Argument> args = null)
+        internal Getter(TFunction function, List<Argument> args = null)
         {
             this.function = function;
             this.args = args ?? new List<Argument>();
