@@ -534,7 +534,7 @@ namespace Medium
 				new Sequence("input Go", "Home.Door")
                 .Add("WalkTo", false, "Player", "Home.Door")
 				.Add("DisableInput", true)
-                .Add((a, d) => d.icons.DisableAll("Home.Door", "OpenInitial"), false)
+                .Add((a, d) => d.icons.Disable("Home.Door", "OpenInitial"), false)
 				.Add((a, d) => string.Format("Exit({0}, {1}, true)", a[0], a[1]), false, "Player", "Home.Door")
 				.Add((a, d) => string.Format("Enter({0}, {1}, true)", a[0], a[1]), false, "Player", "Cottage.Door")
 				.Add((a, d) => { d.fluents.Set("PlayerLocation", "Cottage"); })

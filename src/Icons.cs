@@ -41,7 +41,7 @@ namespace Medium
         /// <summary>
         /// Removes one action; the returned command lists the icon first, then the owner.
         /// </summary>
-        internal string DisableAll(string name, string icon)
+        internal string Disable(string name, string icon)
         {
             if (ContainsKey(name))
             {
