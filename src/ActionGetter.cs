@@ -14,11 +14,10 @@ namespace Medium
         string value;
         public ActionGetter(string value, List<Argument> args)
         {
-            int value2 = 0;
             string temp = string.Format("{0}(", value);
             foreach (var item in args)
             {
-                temp += int.TryParse(item.ToString(), out value2) ? "{" + item.ToString() + "}" : item.ToString();
+                temp += int.TryParse(item.ToString(), out _) ? "{" + item.ToString() + "}" : item.ToString();
                 temp += ", ";
             }
             // Drops the trailing ", " only when at least one argument was appended.

@@ -48,7 +48,7 @@ namespace Medium
                         return a => a.Equals(Process(key, binding).ToLower());
                 }
                 else
-                    return new Func<string, bool>(a => a.Equals(binding.value.ToLower()));
+                    return a => a.Equals(binding.value.ToLower());
             }
         }
         /// <summary>
@@ -58,7 +58,7 @@ namespace Medium
         /// </summary>
         string Process(string key, Binding binding)
         {
-            string result = binding.value.ToString();
+            string result = binding.value;
             var args = Regex.Match(key, @"(?<=input\s\S+\s)(?:(?<args>\S+)\s*)+").Groups["args"];
             for (int i = 0; i < args.Captures.Count; i++)
                 if (result.Contains("{" + i + "}"))
@@ -71,7 +71,7 @@ namespace Medium
                 if (!(binding.args.Length > i))
                     throw new ArgumentOutOfRangeException("Not enough arguments have been provided for this binding '" + binding.key + "'");
 
-                result = result.Replace("{" + ((i) + args.Captures.Count) + "}", binding.args[i].Invoke(database));
+                result = result.Replace("{" + (i + args.Captures.Count) + "}", binding.args[i].Invoke(database));
             }
 
             return result;

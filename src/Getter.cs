@@ -34,11 +34,7 @@ namespace Medium
                     dynamic d = function(Arguments(list).ToList(), database);
                     // A single string result is wrapped so callers always receive a list.
                     if (d is string)
-                    {
-                        List<string> x = new List<string>();
-                        x.Add(d);
-                        return x;
-                    }
+                        return new List<string>() { d };
                     return d;
                 }
                 catch (ArgumentOutOfRangeException e)
